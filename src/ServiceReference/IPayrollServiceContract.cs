@@ -19,6 +19,7 @@ namespace KNmRembaBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRembaWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRembaWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]        
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRembaWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRembaWCF/AS_GetParamsResponse")]
