@@ -47,31 +47,33 @@ namespace PayrollServer
         public Message Procesar(Message peticion)
         {
             string accion = peticion.Headers.Action;
-            string operacion = accion.Substring(accion.LastIndexOf('/') + 1);
-            MethodInfo metodo = typeof(IPayrollServiceContract).GetMethod(operacion);
-            ParameterInfo[] parametros = metodo.GetParameters();
-            object[] argumentos = new object[parametros.Length];
-            XmlDictionaryReader lector = peticion.GetReaderAtBodyContents();
-            lector.ReadStartElement(operacion, Programa.Ns);
-            while (lector.IsStartElement())
-            {
-                ParameterInfo parametro = parametros.First(p => p.Name == lector.LocalName);
-                argumentos[parametro.Position] = Serializador(Tipo(parametro), parametro.Name).ReadObject(lector, false);
-            }
-            Console.WriteLine(operacion + " usuario=" + usuario + " empresa=" + empresa
-                + string.Concat(parametros.Where(p => !p.IsOut).Select(p => " " + p.Name + "=" + Texto(argumentos[p.Position]))));
-            Console.Out.Flush();
-            if (operacion != "ProgramLogin" && usuario == null) throw new FaultException("Sesion no iniciada");
-            object resultado;
             try
             {
-                resultado = metodo.Invoke(this, argumentos);
+                string operacion = accion.Substring(accion.LastIndexOf('/') + 1);
+                MethodInfo metodo = typeof(IPayrollServiceContract).GetMethod(operacion);
+                ParameterInfo[] parametros = metodo.GetParameters();
+                object[] argumentos = new object[parametros.Length];
+                XmlDictionaryReader lector = peticion.GetReaderAtBodyContents();
+                lector.ReadStartElement(operacion, Programa.Ns);
+                while (lector.IsStartElement())
+                {
+                    ParameterInfo parametro = parametros.First(p => p.Name == lector.LocalName);
+                    argumentos[parametro.Position] = Serializador(Tipo(parametro), parametro.Name).ReadObject(lector, false);
+                }
+                Console.WriteLine(operacion + " usuario=" + usuario + " empresa=" + empresa
+                    + string.Concat(parametros.Where(p => !p.IsOut).Select(p => " " + p.Name + "=" + Texto(argumentos[p.Position]))));
+                Console.Out.Flush();
+                if (operacion != "ProgramLogin" && usuario == null) throw new InvalidOperationException("Sesion no iniciada");
+                object resultado = metodo.Invoke(this, argumentos);
+                return Message.CreateMessage(peticion.Version, accion + "Response", new Respuesta(metodo, resultado, argumentos));
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
-                throw new FaultException(ex.InnerException.Message);
+                // Mono sends no reply for an exception thrown here, so the fault is written by hand.
+                string texto = (ex is TargetInvocationException ? ex.InnerException : ex).Message;
+                MessageFault falla = MessageFault.CreateFault(FaultCode.CreateSenderFaultCode(null), texto);
+                return Message.CreateMessage(peticion.Version, falla, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
-            return Message.CreateMessage(peticion.Version, accion + "Response", new Respuesta(metodo, resultado, argumentos));
         }
 
         /// <summary>
@@ -176,7 +178,7 @@ namespace PayrollServer
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            if (string.IsNullOrEmpty(CommandText)) throw new FaultException("Comando vacio");
+            if (string.IsNullOrEmpty(CommandText)) throw new InvalidOperationException("Comando vacio");
         }
 
         #endregion
