@@ -143,13 +143,13 @@ namespace KNmRembaBD
         {
             // Anything that is not DBNull must already be object[]; any other type throws
             // InvalidCastException, which becomes a COMException.
-            object[] Data_param;
-            if (!(Data is DBNull))
-                Data_param = (object[])Data;
-            else
-                Data_param = new object[] { "" };
+            object[] Data_param = null;
             try
             {
+                if (!(Data is DBNull))
+                    Data_param = (object[])Data;
+                else
+                    Data_param = new object[] { "" };
                 return com.AS_DataRequest(ProviderName, Data_param);
             }
             catch (FaultException fex)
