@@ -574,14 +574,21 @@ namespace KNmRembaBD
         }
 
         /// <summary>
-        /// Must be called before any other member. It replaces the channel without closing the
-        /// previous one.
+        /// Must be called before any other member. It releases the previous channel, as Dispose
+        /// does, before replacing it; one that a failed call left unable to close is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
-
+            try
+            {
+                Dispose();
+            }
+            catch (Exception)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             // Inicializa el canal usando el ServiceWrapper
             com = new KactusDiscovery.ServiceWrapper<KNmRembaBD.ServiceReference.IPayrollServiceContract>(valueA,valueB).Channel;
