@@ -277,7 +277,8 @@ namespace KNmRembaBD
 
         #region UTILITARIOS
         /// <summary>
-        /// Returns the service result code; InicializaServer treats 1 as a failed login.
+        /// Returns the service result code; InicializaServer treats 1, or a login that never reached
+        /// the service, as a failed login.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -568,9 +569,10 @@ namespace KNmRembaBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A result of 1 is treated as a failed login and stops the retry with the service
+            // A result of 1, or the 0 that ProgramLogin gives as its data when the login never
+            // reached the service, is treated as a failed login and stops the retry with the
             // error text.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) throw new COMException(g_Txterror);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int) throw new COMException(g_Txterror);
         }
 
         /// <summary>
