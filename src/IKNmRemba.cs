@@ -15,7 +15,7 @@ namespace KNmRembaBD
         /// <summary>
         /// Must be the first call; it creates the channel every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         /********************************************************
          * Utilitarios

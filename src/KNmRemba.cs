@@ -29,8 +29,8 @@ namespace KNmRembaBD
         /// Endpoint values remembered from Set_Appserver so InicializaServer can rebuild the
         /// channel with them.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         /// <summary>
         /// Text appended to the exception type name when a timeout or communication error is
@@ -568,7 +568,7 @@ namespace KNmRembaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // A result of 1, or the 0 that ProgramLogin gives as its data when the login never
             // reached the service, is treated as a failed login and stops the retry with the
             // error text.
@@ -579,10 +579,10 @@ namespace KNmRembaBD
         /// Must be called before any other member. It releases the previous channel, as Dispose
         /// does, before replacing it; one that a failed call left unable to close is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
             try
             {
                 Dispose();
@@ -593,7 +593,7 @@ namespace KNmRembaBD
             }
 
             // Inicializa el canal usando el ServiceWrapper
-            com = new KactusDiscovery.ServiceWrapper<KNmRembaBD.ServiceReference.IPayrollServiceContract>(valueA,valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmRembaBD.ServiceReference.IPayrollServiceContract>(servidor,servicio).Channel;
         }
 
         /// <summary>

@@ -10,12 +10,12 @@ namespace KactusDiscovery
         #region Constructor
 
         /// <summary>
-        /// Opens the channel at net.tcp://valueA/valueB: valueA is the server as host:port,
-        /// valueB the service's name.
+        /// Opens the channel at net.tcp://servidor/servicio: servidor is the server as host:port,
+        /// servicio the service's name.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = factory.CreateChannel();
         }
 
