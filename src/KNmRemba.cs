@@ -50,11 +50,10 @@ namespace KNmRembaBD
             try
             {
 
-                object __result;
                 // A null result is returned to COM as DBNull.Value, both here and after a retry.
-                __result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (__result == null) return System.DBNull.Value;
-                return __result;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (FaultException fex)
             {
@@ -67,16 +66,16 @@ namespace KNmRembaBD
                 // Rebuilds the channel and logs in again, then retries once; a second failure in
                 // this block is not caught here and reaches the COM caller unwrapped.
                 InicializaServer();
-                object __result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (__result == null) return System.DBNull.Value;
-                return __result;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object __result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (__result == null) return System.DBNull.Value;
-                return __result;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (Exception ex)
             {
@@ -106,8 +105,7 @@ namespace KNmRembaBD
                 Params_param = new object[] { Params };
             try
             {
-                object ret;
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
                 // Params is reset to "" after the call, so the caller never gets back the array
                 // the service may have changed.
                 Params = "";
@@ -120,16 +118,14 @@ namespace KNmRembaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object ret;
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
                 Params = "";
                 return ret;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object ret;
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_param, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -200,8 +196,7 @@ namespace KNmRembaBD
         {
             try
             {
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException fex)
             {
@@ -210,8 +205,7 @@ namespace KNmRembaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException timeoutEx)
             {
@@ -430,10 +424,7 @@ namespace KNmRembaBD
         {
             try
             {
-                object[] DataIn;
-                DataIn = (object[])pDataIN;
-                int ret = com.GenerarRMT(DataIn);
-                return ret;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fex)
             {
@@ -458,11 +449,7 @@ namespace KNmRembaBD
 
             try
             {
-                object[] DataIn;
-
-                DataIn = (object[])pDataIN;
-
-                com.AsignaEmpresa(DataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fex)
             {
